@@ -58,9 +58,7 @@ public static class ServiceCollectionExtensions
         where TClientImplementation : class, TClientService
         where TConfiguration : class, IHttpClientConfiguration, new()
     {
-        // Named clients share one unnamed TConfiguration, so two named registrations with the same
-        // TConfiguration overwrite each other's bound settings.
-        services.Configure<TConfiguration>(configuration);
+        services.Configure<TConfiguration>(name, configuration);
         AddConfiguredHttpClient<TClientService, TClientImplementation, TConfiguration>(
             services,
             name,
@@ -110,7 +108,8 @@ public static class ServiceCollectionExtensions
             ConfigureClient<TClientService, TClientImplementation, TConfiguration>(
                 serviceProvider,
                 httpClient,
-                clientOptions))
+                clientOptions,
+                name))
             .AddPolicyHandler(retryPolicy);
     }
 
@@ -121,12 +120,16 @@ public static class ServiceCollectionExtensions
     private static void ConfigureClient<TClientService, TClientImplementation, TConfiguration>(
         IServiceProvider serviceProvider,
         HttpClient httpClient,
-        EClientOptions clientOptions)
+        EClientOptions clientOptions,
+        string? name = null)
         where TClientService : class
         where TClientImplementation : class, TClientService
         where TConfiguration : class, IHttpClientConfiguration, new()
     {
-        var options = serviceProvider.GetRequiredService<IOptions<TConfiguration>>();
+        // A named client reads the settings bound under its own name.
+        var options = name is null
+            ? serviceProvider.GetRequiredService<IOptions<TConfiguration>>()
+            : Options.Create(serviceProvider.GetRequiredService<IOptionsMonitor<TConfiguration>>().Get(name));
         bool isBaseUrlMissing = string.IsNullOrWhiteSpace(options.Value.BaseUrl);
 
         // Key-based modes need a key; a missing base URL is reported together with it so one

@@ -54,14 +54,20 @@ public class ServiceCollectionExtensionsTests(EchoServerFixture server)
     }
 
     [Fact]
-    public async Task AddHttpClient_Named_RegistersTheTypedClient()
+    public async Task AddHttpClient_Named_RegistersTheTypedClient_WithItsOwnSettings()
     {
-        var client = Resolve(new ServiceCollection().AddHttpClient<ITestClient, TestClient, TestSettings>(
-            "orders", Configuration(server.BaseUrl, null), EClientOptions.None));
+        var provider = new ServiceCollection()
+            .AddHttpClient<ITestClient, TestClient, TestSettings>(
+                "orders", Configuration(server.BaseUrl + "/orders/", null), EClientOptions.None)
+            .AddHttpClient<TestClient, TestClient, TestSettings>(
+                "invoices", Configuration(server.BaseUrl + "/invoices/", null), EClientOptions.None)
+            .BuildServiceProvider();
 
-        using var result = await client.HttpClient.GetReadAsJsonAsync<Echo>("orders");
+        using var orders = await provider.GetRequiredService<ITestClient>().HttpClient.GetReadAsJsonAsync<Echo>("1");
+        using var invoices = await provider.GetRequiredService<TestClient>().HttpClient.GetReadAsJsonAsync<Echo>("1");
 
-        Assert.Equal("/orders", result.Content!.Path);
+        Assert.Equal("/orders/1", orders.Content!.Path);
+        Assert.Equal("/invoices/1", invoices.Content!.Path);
     }
 
     [Fact]
