@@ -154,15 +154,15 @@ public static class HttpResponseMessageExtensions
                 .ConfigureAwait(false);
             return new ServiceError
             {
-                Code = "UNKNOWN_ERROR",
+                Code = ServiceError.UNKNOWN_ERROR_CODE,
                 Message = content ?? string.Empty,
             };
         }
 
         return new ServiceError
         {
-            Code = "NO_CONTENT",
-            Message = "No content in HTTP response",
+            Code = ServiceError.NO_CONTENT_ERROR_CODE,
+            Message = ServiceError.NO_CONTENT_ERROR_MESSAGE,
         };
     }
 
@@ -202,7 +202,7 @@ public static class HttpResponseMessageExtensions
                     .ConfigureAwait(false);
             return (false, default, new ServiceError
             {
-                Code = "JSON_DESERIALIZE_EXCEPTION",
+                Code = ServiceError.JSON_DESERIALIZE_ERROR_CODE,
                 Message = errorContent,
                 Exception = e,
             });
