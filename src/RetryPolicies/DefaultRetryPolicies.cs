@@ -22,7 +22,7 @@ public static class DefaultRetryPolicies
         .OrResult(transientHttpStatusCodePredicate)
         .WaitAndRetryAsync(
             retryCount: 2,
-            (interval, result, _) =>
+            (retryAttempt, result, _) =>
             {
                 var response = result.Result;
                 // Result is null when the attempt failed with an HttpRequestException, hence the
@@ -34,7 +34,7 @@ public static class DefaultRetryPolicies
                     return TimeSpan.FromSeconds(3);
                 }
 
-                return TimeSpan.FromSeconds(interval);
+                return TimeSpan.FromSeconds(retryAttempt);
             },
             doNothing);
 }
