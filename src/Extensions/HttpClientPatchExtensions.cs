@@ -19,9 +19,9 @@ namespace Dallatix.Commons.HttpUtilities.Extensions
 		{
 			// The query parameters are folded into the path first, and the path-only overload then
 			// does the null check and the send.
-			var builder = new UriPathBuilder(requestUri, queryParameters).Path;
+			var path = new UriPathBuilder(requestUri, queryParameters).Path;
 
-			return httpClient.PatchReadAsByteArrayAsync(builder, content, cancellationToken);
+			return httpClient.PatchReadAsByteArrayAsync(path, content, cancellationToken);
 		}
 
 		public static Task<HttpResponseDetails<byte[]>> PatchReadAsByteArrayAsync(
@@ -55,9 +55,9 @@ namespace Dallatix.Commons.HttpUtilities.Extensions
 			this HttpClient httpClient, string requestUri, IEnumerable<KeyValuePair<string, string>> queryParameters,
 			HttpContent content, JsonSerializerOptions jsonSerializerSettings = null, CancellationToken cancellationToken = default)
 		{
-			var builder = new UriPathBuilder(requestUri, queryParameters).Path;
+			var path = new UriPathBuilder(requestUri, queryParameters).Path;
 
-			return httpClient.PatchReadAsJsonAsync<T>(builder, content, jsonSerializerSettings, cancellationToken);
+			return httpClient.PatchReadAsJsonAsync<T>(path, content, jsonSerializerSettings, cancellationToken);
 		}
 
 		public static Task<HttpResponseDetails<T>> PatchReadAsJsonAsync<T>(
@@ -85,9 +85,9 @@ namespace Dallatix.Commons.HttpUtilities.Extensions
 			this HttpClient httpClient, string requestUri, IEnumerable<KeyValuePair<string, string>> queryParameters,
 			HttpContent content, CancellationToken cancellationToken = default)
 		{
-			var builder = new UriPathBuilder(requestUri, queryParameters).Path;
+			var path = new UriPathBuilder(requestUri, queryParameters).Path;
 
-			return httpClient.PatchReadAsStringAsync(builder, content, cancellationToken);
+			return httpClient.PatchReadAsStringAsync(path, content, cancellationToken);
 		}
 
 		public static Task<HttpResponseDetails<string>> PatchReadAsStringAsync(
@@ -117,9 +117,9 @@ namespace Dallatix.Commons.HttpUtilities.Extensions
 			this HttpClient httpClient, string requestUri, IEnumerable<KeyValuePair<string, string>> queryParameters,
 			CancellationToken cancellationToken = default)
 		{
-			var builder = new UriPathBuilder(requestUri, queryParameters).Path;
+			var path = new UriPathBuilder(requestUri, queryParameters).Path;
 
-			return httpClient.PatchReadIgnoreContentAsync(builder, cancellationToken);
+			return httpClient.PatchReadIgnoreContentAsync(path, cancellationToken);
 		}
 
 		public static Task<HttpResponseDetails> PatchReadIgnoreContentAsync(
@@ -149,9 +149,9 @@ namespace Dallatix.Commons.HttpUtilities.Extensions
 			this HttpClient httpClient, string requestUri, IEnumerable<KeyValuePair<string, string>> queryParameters,
 			HttpContent content, CancellationToken cancellationToken = default)
 		{
-			var builder = new UriPathBuilder(requestUri, queryParameters).Path;
+			var path = new UriPathBuilder(requestUri, queryParameters).Path;
 
-			return httpClient.PatchReadIgnoreContentAsync(builder, content, cancellationToken);
+			return httpClient.PatchReadIgnoreContentAsync(path, content, cancellationToken);
 		}
 
 		public static Task<HttpResponseDetails> PatchReadIgnoreContentAsync(
@@ -181,9 +181,9 @@ namespace Dallatix.Commons.HttpUtilities.Extensions
 			this HttpClient httpClient, string requestUri, IEnumerable<KeyValuePair<string, string>> queryParameters, object body,
 			JsonSerializerOptions jsonSerializerSettings = null, CancellationToken cancellationToken = default)
 		{
-			var builder = new UriPathBuilder(requestUri, queryParameters).Path;
+			var path = new UriPathBuilder(requestUri, queryParameters).Path;
 
-			return httpClient.PatchJsonReadAsByteArrayAsync(builder, body, jsonSerializerSettings, cancellationToken);
+			return httpClient.PatchJsonReadAsByteArrayAsync(path, body, jsonSerializerSettings, cancellationToken);
 		}
 
 		public static Task<HttpResponseDetails<byte[]>> PatchJsonReadAsByteArrayAsync(
@@ -216,9 +216,9 @@ namespace Dallatix.Commons.HttpUtilities.Extensions
 			this HttpClient httpClient, string requestUri, IEnumerable<KeyValuePair<string, string>> queryParameters, object body,
 			JsonSerializerOptions jsonSerializerSettings = null, CancellationToken cancellationToken = default)
 		{
-			var builder = new UriPathBuilder(requestUri, queryParameters).Path;
+			var path = new UriPathBuilder(requestUri, queryParameters).Path;
 
-			return httpClient.PatchJsonReadAsJsonAsync<T>(builder, body, jsonSerializerSettings, cancellationToken);
+			return httpClient.PatchJsonReadAsJsonAsync<T>(path, body, jsonSerializerSettings, cancellationToken);
 		}
 
 		public static Task<HttpResponseDetails<T>> PatchJsonReadAsJsonAsync<T>(
@@ -248,9 +248,9 @@ namespace Dallatix.Commons.HttpUtilities.Extensions
 			this HttpClient httpClient, string requestUri, IEnumerable<KeyValuePair<string, string>> queryParameters, object body,
 			JsonSerializerOptions jsonSerializerSettings = null, CancellationToken cancellationToken = default)
 		{
-			var builder = new UriPathBuilder(requestUri, queryParameters).Path;
+			var path = new UriPathBuilder(requestUri, queryParameters).Path;
 
-			return httpClient.PatchJsonReadAsStringAsync(builder, body, jsonSerializerSettings, cancellationToken);
+			return httpClient.PatchJsonReadAsStringAsync(path, body, jsonSerializerSettings, cancellationToken);
 		}
 
 		public static Task<HttpResponseDetails<string>> PatchJsonReadAsStringAsync(
@@ -278,9 +278,9 @@ namespace Dallatix.Commons.HttpUtilities.Extensions
 			this HttpClient httpClient, string requestUri, IEnumerable<KeyValuePair<string, string>> queryParameters, object body,
 			JsonSerializerOptions jsonSerializerSettings = null, CancellationToken cancellationToken = default)
 		{
-			var builder = new UriPathBuilder(requestUri, queryParameters).Path;
+			var path = new UriPathBuilder(requestUri, queryParameters).Path;
 
-			return httpClient.PatchJsonReadIgnoreContentAsync(builder, body, jsonSerializerSettings, cancellationToken);
+			return httpClient.PatchJsonReadIgnoreContentAsync(path, body, jsonSerializerSettings, cancellationToken);
 		}
 
 		public static Task<HttpResponseDetails> PatchJsonReadIgnoreContentAsync(
@@ -308,9 +308,9 @@ namespace Dallatix.Commons.HttpUtilities.Extensions
 			this HttpClient httpClient, string requestUri, IEnumerable<KeyValuePair<string, string>> queryParameters, object body,
 			JsonSerializerOptions jsonSerializerSettings = null, CancellationToken cancellationToken = default)
 		{
-			var builder = new UriPathBuilder(requestUri, queryParameters).Path;
+			var path = new UriPathBuilder(requestUri, queryParameters).Path;
 
-			return httpClient.PatchJsonAsync(builder, body, jsonSerializerSettings, cancellationToken);
+			return httpClient.PatchJsonAsync(path, body, jsonSerializerSettings, cancellationToken);
 		}
 
 		/// <summary>
