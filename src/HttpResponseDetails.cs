@@ -53,7 +53,7 @@ public class HttpResponseDetails : IDisposable
     /// </summary>
     public HttpResponseDetails<TNewContent> WithContent<TNewContent>(TNewContent newContent)
     {
-        var httpResponseDetails = new HttpResponseDetails<TNewContent>
+        return new HttpResponseDetails<TNewContent>
         {
             RequestDetails = RequestDetails,
             StatusCode = StatusCode,
@@ -61,7 +61,6 @@ public class HttpResponseDetails : IDisposable
             Error = Error,
             Content = newContent
         };
-        return httpResponseDetails;
     }
 
     public IDictionary<string, object?> GetLogData()

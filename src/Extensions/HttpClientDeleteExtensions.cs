@@ -307,8 +307,7 @@ public static class HttpClientDeleteExtensions
             using HttpContent content = await body.AsJsonContentAsync(jsonSerializerSettings, cancellationToken).ConfigureAwait(false);
             // The response is not wrapped in a using because it is returned to the caller, who
             // must dispose it.
-            HttpResponseMessage result = await httpClient.DeleteAsync(requestUri, content, cancellationToken).ConfigureAwait(false);
-            return result;
+            return await httpClient.DeleteAsync(requestUri, content, cancellationToken).ConfigureAwait(false);
         }
     }
 
@@ -330,8 +329,7 @@ public static class HttpClientDeleteExtensions
         {
             // HttpClient has no DeleteAsync overload that takes a body. Building the message by
             // hand is the only way to attach content to a DELETE.
-            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Delete, requestUri) { Content = content };
-            using HttpRequestMessage httpRequestMessage = request;
+            using HttpRequestMessage httpRequestMessage = new HttpRequestMessage(HttpMethod.Delete, requestUri) { Content = content };
             // The response survives the disposal of the request message and belongs to the caller.
             return await httpClient.SendAsync(httpRequestMessage, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
         }
@@ -350,8 +348,7 @@ public static class HttpClientDeleteExtensions
         {
             // Same ownership rule as the string overload: the content is disposed together with
             // the request message when this method finishes.
-            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Delete, requestUri) { Content = content };
-            using HttpRequestMessage httpRequestMessage = request;
+            using HttpRequestMessage httpRequestMessage = new HttpRequestMessage(HttpMethod.Delete, requestUri) { Content = content };
             return await httpClient.SendAsync(httpRequestMessage, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
         }
     }

@@ -23,12 +23,10 @@ public static class HttpClientHeadExtensions
     {
         if (httpClient == null) throw new ArgumentNullException(nameof(httpClient));
 
-        var httpRequestMessage = new HttpRequestMessage(HttpMethod.Head, requestUri);
-
         // Only the request message is disposed; the returned response stays open and belongs to
         // the caller, who must dispose it.
-        using var _ = httpRequestMessage;
-        
+        using var httpRequestMessage = new HttpRequestMessage(HttpMethod.Head, requestUri);
+
         // The await must stay inside this method so the request is not disposed before SendAsync
         // completes.
         return await httpClient.SendAsync(httpRequestMessage, cancellationToken).ConfigureAwait(false);
@@ -44,10 +42,8 @@ public static class HttpClientHeadExtensions
 
         // This overload takes a Uri, so no query builder is used; callers supply any query already
         // in the Uri.
-        var httpRequestMessage = new HttpRequestMessage(HttpMethod.Head, requestUri);
+        using var httpRequestMessage = new HttpRequestMessage(HttpMethod.Head, requestUri);
 
-        using var _ = httpRequestMessage;
-        
         return await httpClient.SendAsync(httpRequestMessage, cancellationToken).ConfigureAwait(false);
     }
 }
